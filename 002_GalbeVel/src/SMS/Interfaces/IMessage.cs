@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace GalbeVel.SMS.Interfaces
+{
+    public interface IMessage
+    {
+        string Text { get; set; }
+        List<string> RecipientPhoneNumbers { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalbeVel.SMS.Interfaces
+{
+    interface ISmsSender
+    {
+        bool SendSms(IMessage smsData);
+    }
+}
