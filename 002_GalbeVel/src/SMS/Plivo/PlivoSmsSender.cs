@@ -11,12 +11,17 @@ namespace GalbeVel.SMS.Plivo
 {
     public class PlivoSmsSender : ISmsSender
     {
+        private string _plivoApiUrl = "https://api.plivo.com";
         private string _authId { get; set; }
         private string _authToken { get; set; }
-        private string _url { get { return "https://api.plivo.com/v1/Account/" + this._authId + "/Message/"; } }
+        private string _url { get { return this._plivoApiUrl + "/v1/Account/" + this._authId + "/Message/"; } }
 
-        public PlivoSmsSender(string authId, string authToken)
+        public PlivoSmsSender(string authId, string authToken, string url = "")
         {
+            if (!string.IsNullOrEmpty(url))
+            {
+                this._plivoApiUrl = url;
+            }
             _authId = authId;
             _authToken = authToken;
         }
