@@ -55,7 +55,7 @@ namespace GalbeVel.SMS.KAP
                 var firstResult = kapSmsResponse.Results.FirstOrDefault();
                 if (firstResult != null)
                 {
-                    if (firstResult.Status == "0")
+                    if (kapSmsResponse.Results.All(result => result.Status == "0"))
                     {
                         return true;
                     }
@@ -78,7 +78,7 @@ namespace GalbeVel.SMS.KAP
         private string BuildUri(KapSmsPayload smsPayload)
         {
             UriBuilder builder = new UriBuilder(_kapSmsApiUrl);
-            builder.Port = -1;
+            builder.Port = builder.Uri.IsDefaultPort ? -1 : builder.Port;
             NameValueCollection query = HttpUtility.ParseQueryString(builder.Query);
             query["username"] = smsPayload.Username;
             query["password"] = smsPayload.Password;
