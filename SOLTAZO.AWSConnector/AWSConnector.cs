@@ -203,7 +203,7 @@ namespace SOLTAZO.AWSConnector
                 // notification service expects for that platform; the inner payload is itself
                 // serialized to a JSON string because the service takes each platform value as a
                 // string.
-                jsonMessageObj.Add(string.Format("{0}", devicePlatform.ToString()), JsonConvert.SerializeObject(new Dictionary<string, object> {
+                jsonMessageObj.Add(devicePlatform.ToString(), JsonConvert.SerializeObject(new Dictionary<string, object> {
                     { GetMessagePropertyName(devicePlatform), objMessage }
                 }, serializerSettings));
                 // The "default" entry is required when the message structure is JSON; it is read
