@@ -250,8 +250,8 @@ namespace SOLTAZO.AWSConnector
         private T GetPropertyValue<T>(object reqObj, string propertyName)
         {
             // Throws NullReferenceException when the message object is null.
-            var propInfo = reqObj.GetType();
-            var propInfoList = new List<PropertyInfo>(propInfo.GetProperties());
+            var reqObjType = reqObj.GetType();
+            var propInfoList = new List<PropertyInfo>(reqObjType.GetProperties());
             for (int index = 0; index < propInfoList.Count; index++)
             {
                 // Property names match regardless of case; if two properties differ only by case,
