@@ -87,8 +87,7 @@ namespace GalbeVel.SMS.KAP
             query["SMSText"] = smsPayload.SmsText;
             query["GSM"] = smsPayload.Gsm;
             builder.Query = query.ToString();
-            var url = builder.ToString();
-            return url;
+            return builder.ToString();
         }
 
     }
