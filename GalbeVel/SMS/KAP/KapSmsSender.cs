@@ -30,9 +30,9 @@ namespace GalbeVel.SMS.KAP
         }
         #endregion
 
-        public bool SendSms(IMessage smsPayload)
+        public bool SendSms(IMessage smsData)
         {
-            KapSmsPayload payload = new KapSmsPayload((KapMessage)smsPayload, _username, _password);
+            KapSmsPayload payload = new KapSmsPayload((KapMessage)smsData, _username, _password);
             var uri = BuildUri(payload);
             HttpResponseMessage response = null;
             Stream responseBodyAsStream = null;
